@@ -227,8 +227,7 @@ namespace EVMETOR.eShop.Addition
                         control.Start();
 
                         // Polls once a second for at most 60 passes, about 60 s. On the last pass
-                        // the timeout exception is thrown, but the catch below swallows it, so
-                        // callers never learn that the start failed.
+                        // the timeout exception is thrown to the caller, as are start errors.
                         for (int i = 0; i < 60; i++)
                         {
                             // Status is a cached snapshot, so it must be refreshed on every pass
@@ -246,9 +245,6 @@ namespace EVMETOR.eShop.Addition
                             }
                         }
                     }
-                }
-                catch (Exception)
-                {
                 }
                 finally
                 {
